@@ -3,10 +3,7 @@ using static CM100PM_DotNET.CM100PM;
 
 namespace CM100PM_DotNET.Tests
 {
-    /// <summary>
-    /// Runs every call through the driver stand-in on the sample bus file. Its state lasts for the
-    /// process, so each test opens the boards it uses and puts back the meter lists it changes.
-    /// </summary>
+    // The stand-in's state lasts for the process: each test opens its boards and puts back the meter lists it changes.
     public class CM100PMTests
     {
         public CM100PMTests()
