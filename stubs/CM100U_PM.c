@@ -39,6 +39,8 @@ static void load(void)
         int n = 0;
         p = line + strspn(line, " \t");
         int board = !strncmp(p, "board", 5), meter = !strncmp(p, "meter", 5);
+        if (!board && !meter)
+            continue;
         for (p += 5; n < 38; p = e, n++)
         {
             v[n] = strtod(p, &e);
